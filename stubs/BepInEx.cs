@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace BepInEx
@@ -14,32 +13,28 @@ namespace BepInEx
     [AttributeUsage( AttributeTargets.Class )]
     public class BepInPlugin : Attribute
     {
+        public readonly string GUID, Name;
+
         public BepInPlugin( string GUID, string Name, string Version )
         {
             this.GUID = GUID;
             this.Name = Name;
         }
-
-        public string GUID { get; }
-        public string Name { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
+        protected readonly ManualLogSource Logger;
+        protected readonly ConfigFile Config;
+
         protected BaseUnityPlugin( )
         {
             var info = GetType().GetCustomAttribute<BepInPlugin>();
             Logger = new ManualLogSource( info.Name );
             Config = new ConfigFile( Path.Combine( "BepInEx", "config", info.GUID + ".cfg" ) );
         }
-
-        protected ManualLogSource Logger { get; }
-        protected ConfigFile Config { get; }
     }
-}
 
-namespace BepInEx.Logging
-{
     public class ManualLogSource
     {
         private readonly string sourceName;
@@ -60,33 +55,28 @@ namespace BepInEx.Configuration
 {
     public class ConfigEntry<T>
     {
-        public T Value { get; internal set; }
+        public T Value;
     }
 
     /// <summary>
-    /// A settings file of [section] headers and "key = value" lines; "#" lines are comments.
+    /// A settings file of [section] lines, each followed by its "# description" and "key = value"
+    /// lines.
     /// </summary>
     public class ConfigFile
     {
         private readonly string path;
-        private readonly Dictionary<(string, string), string> read = new Dictionary<(string, string), string>();
-        private readonly List<(string section, string key, string description, string value)> bound =
-                new List<(string, string, string, string)>();
+        private readonly Dictionary<string, string> read = new Dictionary<string, string>();
+        private readonly List<(string section, string text)> bound = new List<(string, string)>();
 
         public ConfigFile( string path )
         {
             this.path = path;
-            if( !File.Exists( path ) ) return;
             string section = "";
-            foreach( var raw in File.ReadAllLines( path ) )
+            foreach( var line in File.Exists( path ) ? File.ReadAllLines( path ) : new string[0] )
             {
-                string line = raw.Trim();
-                int eq = line.IndexOf( '=' );
-                if( line.StartsWith( "[" ) && line.EndsWith( "]" ) ) section = line.Substring( 1, line.Length - 2 ).Trim();
-                else if( !line.StartsWith( "#" ) && eq > 0 )
-                {
-                    read[( section, line.Substring( 0, eq ).Trim() )] = line.Substring( eq + 1 ).Trim();
-                }
+                string[] pair = line.Split( '=', 2 );
+                if( line.StartsWith( "[" ) ) section = line.Trim().Trim( '[', ']' );
+                else if( pair.Length == 2 && !line.StartsWith( "#" ) ) read[section + "." + pair[0].Trim()] = pair[1].Trim();
             }
         }
 
@@ -95,34 +85,16 @@ namespace BepInEx.Configuration
             var entry = new ConfigEntry<T> { Value = defaultValue };
             try
             {
-                if( read.TryGetValue( ( section, key ), out string text ) )
-                {
+                if( read.TryGetValue( section + "." + key, out string text ) )
                     entry.Value = (T)Convert.ChangeType( text, typeof( T ), CultureInfo.InvariantCulture );
-                }
             }
             catch( FormatException )
             {
             }
-            bound.Add( ( section, key, description, Convert.ToString( entry.Value, CultureInfo.InvariantCulture ) ) );
-            Save();
-            return entry;
-        }
-
-        private void Save( )
-        {
-            var lines = new List<string>();
-            foreach( var group in bound.GroupBy( b => b.section ) )
-            {
-                lines.Add( $"[{group.Key}]" );
-                foreach( var b in group )
-                {
-                    lines.Add( $"# {b.description}" );
-                    lines.Add( $"{b.key} = {b.value}" );
-                    lines.Add( "" );
-                }
-            }
+            bound.Add( ( section, $"# {description}\n{key} = {Convert.ToString( entry.Value, CultureInfo.InvariantCulture )}\n" ) );
             Directory.CreateDirectory( Path.GetDirectoryName( path ) );
-            File.WriteAllLines( path, lines );
+            File.WriteAllLines( path, bound.GroupBy( b => b.section ).Select( g => $"[{g.Key}]\n" + string.Concat( g.Select( b => b.text ) ) ) );
+            return entry;
         }
     }
 }

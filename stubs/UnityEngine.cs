@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine, the host that runs the plugin: plain versions of the members the
-// plugin calls, with a frame loop that the host's part drives through Engine.RunFrame.
+// plugin calls, and a frame loop that the host's part drives through Engine.RunFrame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,26 +10,20 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        internal const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         internal static readonly List<Component> components = new List<Component>();
         private static readonly List<(float due, IEnumerator routine)> waiting = new List<(float, IEnumerator)>();
-
-        /// <summary>
-        /// The clock, in seconds since the start.
-        /// </summary>
         public static float time;
 
         /// <summary>
-        /// Runs one frame as the engine does: the clock moves on, each component's Update runs,
-        /// then the coroutines whose wait has run out resume.
+        /// Runs one frame: the clock moves on, each component's Update runs, then the coroutines
+        /// whose wait has run out resume.
         /// </summary>
         public static void RunFrame( float seconds )
         {
             time += seconds;
             foreach( var component in components.ToArray() )
-            {
                 component.GetType().GetMethod( "Update", AnyInstance )?.Invoke( component, null );
-            }
             foreach( var wait in waiting.ToArray() )
             {
                 if( wait.due > time ) continue;
@@ -40,15 +34,7 @@ namespace UnityEngine
 
         internal static void Resume( IEnumerator routine )
         {
-            if( routine.MoveNext() )
-            {
-                waiting.Add( ( time + ( ( routine.Current as WaitForSeconds )?.seconds ?? 0 ), routine ) );
-            }
-        }
-
-        internal static void Awake( Component component )
-        {
-            component.GetType().GetMethod( "Awake", AnyInstance )?.Invoke( component, null );
+            if( routine.MoveNext() ) waiting.Add( ( time + ( routine.Current as WaitForSeconds )?.seconds ?? 0, routine ) );
         }
     }
 
@@ -92,7 +78,7 @@ namespace UnityEngine
         {
             var component = (Component)Activator.CreateInstance( componentType );
             Engine.components.Add( component );
-            Engine.Awake( component );
+            componentType.GetMethod( "Awake", Engine.AnyInstance )?.Invoke( component, null );
             return component;
         }
     }
@@ -124,22 +110,20 @@ namespace UnityEngine
     public class AudioSource : Component
     {
         private float endTime;
-
         public AudioClip clip;
-
         public bool isPlaying => clip != null && Engine.time < endTime;
 
         public void Play( )
         {
             if( clip == null ) return;
             endTime = Engine.time + clip.length;
-            Console.WriteLine( $"[Audio {Engine.time} s] play {clip.name}" );
+            Console.WriteLine( $"[Audio {Engine.time:0.##} s] play {clip.name}" );
         }
 
         public void Stop( )
         {
             endTime = Engine.time;
-            Console.WriteLine( $"[Audio {Engine.time} s] stop {clip?.name}" );
+            Console.WriteLine( $"[Audio {Engine.time:0.##} s] stop {clip.name}" );
         }
     }
 }
@@ -155,17 +139,14 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>
-    /// A request for a local file: it is read at once, so the request is done when sent.
+    /// A request for a local file, read at once, so the request is done when sent.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
         internal string url;
         internal byte[] data;
-
-        public bool isDone { get; private set; }
-        public bool isNetworkError { get; private set; }
-        public bool isHttpError => false;
-        public string error { get; private set; }
+        public bool isDone, isNetworkError, isHttpError;
+        public string error;
 
         public void SendWebRequest( )
         {
@@ -188,16 +169,17 @@ namespace UnityEngine.Networking
 
     public static class DownloadHandlerAudioClip
     {
-        private const int HeaderSize = 44;
-        private const int ByteRateOffset = 28;
-
+        /// <summary>
+        /// Reads the canonical 44-byte WAV header: the length is the bytes after it over the byte
+        /// rate at offset 28.
+        /// </summary>
         public static AudioClip GetContent( UnityWebRequest www )
         {
-            if( www.data.Length < HeaderSize ) throw new InvalidDataException( $"{www.url} is too short for a WAV header" );
+            if( www.data.Length < 44 ) throw new InvalidDataException( $"{www.url} is too short for a WAV header" );
             return new AudioClip
             {
                 name = Path.GetFileNameWithoutExtension( www.url ),
-                length = ( www.data.Length - HeaderSize ) / (float)BitConverter.ToInt32( www.data, ByteRateOffset )
+                length = ( www.data.Length - 44 ) / (float)BitConverter.ToInt32( www.data, 28 )
             };
         }
     }
