@@ -138,9 +138,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>
-    /// A request for a local file, read at once, so the request is done when sent.
-    /// </summary>
+    // A request for a local file, read at once, so it is done when sent.
     public class UnityWebRequest : IDisposable
     {
         internal string url;
@@ -169,10 +167,7 @@ namespace UnityEngine.Networking
 
     public static class DownloadHandlerAudioClip
     {
-        /// <summary>
-        /// Reads the canonical 44-byte WAV header: the length is the bytes after it over the byte
-        /// rate at offset 28.
-        /// </summary>
+        // The length is the bytes after the canonical 44-byte header over the byte rate at 28.
         public static AudioClip GetContent( UnityWebRequest www )
         {
             if( www.data.Length < 44 ) throw new InvalidDataException( $"{www.url} is too short for a WAV header" );
