@@ -155,15 +155,15 @@ namespace Announce
         {
             if( MonoSingleton<StyleHUD>.Instance!= null)
             {
-                bool ac = (bool)Traverse.Create( MonoSingleton<StyleHUD>.Instance ).Field("comboActive").GetValue();
+                bool comboActive = Traverse.Create( MonoSingleton<StyleHUD>.Instance ).Field("comboActive").GetValue<bool>();
                 // When the combo drops, the baseline resets to -1 so the next combo announces from
                 // its first rank upward.
-                if(!ac)
+                if(!comboActive)
                 {
                     hasDestructivePlayed = false;
                     currRankIndex = -1;
                 }
-                if( ac && !outOfCombat)
+                if( comboActive && !outOfCombat)
                 {
                     switch( MonoSingleton<StyleHUD>.Instance.rankIndex )
                     {
