@@ -142,8 +142,7 @@ namespace Announce
                     // Blocks this index until audioCooldown clears it cooldownTimer seconds later;
                     // with the default 10, a line played at t=0 can replay from t=10.
                     isInCooldown[index] = true;
-                    var ad = audioCooldown( index );
-                    StartCoroutine( ad );
+                    StartCoroutine( audioCooldown( index ) );
                     hasDestructivePlayed = true;
                 }
                 // Recorded even when nothing played, so a climb from 2 to 3 during 3's cooldown
