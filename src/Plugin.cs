@@ -73,20 +73,20 @@ namespace Announce
             }
             // Awake returns at this await; Update can run before clips is assigned, and PlayLogic
             // indexes clips.
-            clips = await LoadClip( paths );
+            clips = await LoadClips( paths );
         }
 
         /// <summary>
         /// Loads clips in order, one at a time; a failed load logs and leaves null at that index,
-        /// so the result always has path.Length entries.
+        /// so the result always has paths.Length entries.
         /// </summary>
-        private async Task<AudioClip[]> LoadClip( string[] path )
+        private async Task<AudioClip[]> LoadClips( string[] paths )
         {
-            AudioClip[] clips = new AudioClip[path.Length];
-            for( int i = 0; i < path.Length; i++ )
+            AudioClip[] clips = new AudioClip[paths.Length];
+            for( int i = 0; i < paths.Length; i++ )
             {
                 AudioClip clip = null;
-                using( var uwr = UnityWebRequestMultimedia.GetAudioClip( path[i], AudioType.WAV ) )
+                using( var uwr = UnityWebRequestMultimedia.GetAudioClip( paths[i], AudioType.WAV ) )
                 {
                     uwr.SendWebRequest();
 
