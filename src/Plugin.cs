@@ -38,7 +38,7 @@ namespace Announce
         private bool allowDescendingRanks;
         private float cooldownTimer;
         private bool[] isInCooldown = new bool[AUDIO_FILES.Length];
-        private bool hasDestructivePlayed;
+        private bool hasLinePlayed;
         async void Awake( )
         {
             Logger.LogInfo( $"Plugin {MyPluginInfo.PLUGIN_GUID} is loaded!" );
@@ -59,7 +59,7 @@ namespace Announce
             outOfCombat = true;
             GameObject _sfxObject = new GameObject();
             AudioSource src = (AudioSource)_sfxObject.AddComponent(typeof(AudioSource));
-            hasDestructivePlayed = false;
+            hasLinePlayed = false;
             string [] paths = new string[AUDIO_FILES.Length];
             for( int i = 0; i < AUDIO_FILES.Length; i++ )
             {
@@ -143,7 +143,7 @@ namespace Announce
                     // with the default 10, a line played at t=0 can replay from t=10.
                     isInCooldown[index] = true;
                     StartCoroutine( audioCooldown( index ) );
-                    hasDestructivePlayed = true;
+                    hasLinePlayed = true;
                 }
                 // Recorded even when nothing played, so a climb from 2 to 3 during 3's cooldown
                 // will not play 3 later while the rank stays at 3.
@@ -159,7 +159,7 @@ namespace Announce
                 // its first rank upward.
                 if(!comboActive)
                 {
-                    hasDestructivePlayed = false;
+                    hasLinePlayed = false;
                     currRankIndex = -1;
                 }
                 if( comboActive && !outOfCombat)
@@ -198,7 +198,7 @@ namespace Announce
                 if( MonoSingleton<EnemyTracker>.Instance.GetCurrentEnemies( ).Count == 0 )
                 {
                     outOfCombat = true;
-                    if(hasDestructivePlayed)
+                    if(hasLinePlayed)
                     {
                         // Once a line has played, the current rank is kept as a baseline, so
                         // clearing the room does not make that rank announce again when enemies
