@@ -58,7 +58,7 @@ namespace Announce
             DontDestroyOnLoad( obj);
             outOfCombat = true;
             GameObject _sfxObject = new GameObject();
-            AudioSource src = (AudioSource)_sfxObject.AddComponent(typeof(AudioSource));
+            _sfxObject.AddComponent(typeof(AudioSource));
             hasLinePlayed = false;
             string [] paths = new string[AUDIO_FILES.Length];
             for( int i = 0; i < AUDIO_FILES.Length; i++ )
