@@ -106,7 +106,6 @@ namespace Announce
                     }
                 }
                 clips[i] = clip;
-                clip = null;
             }
 
             return clips;
